@@ -27,7 +27,7 @@ namespace Tests
 
         public static string LogFolder
         {
-            get { return Path.Combine(Profile, "Local Settings", "Application Data", "SAP", "SAP Business One", "Log", "Addon"); }
+            get { return Directory.GetDirectories(Profile, "Addon", SearchOption.AllDirectories)[0]; }
         }
 
         /// <summary>A new company database from stubs/company.sql, with the extra SQL.</summary>

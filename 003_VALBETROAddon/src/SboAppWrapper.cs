@@ -6,7 +6,7 @@ using VALBETRO.Addon.UI;
 namespace VALBETRO.Addon
 {
     /// <summary>
-    /// Holds the add-on's connection to the SAP Business One client and hands the client's
+    /// Holds the add-on's connection to the ERP client and hands the client's
     /// events to the add-on.
     /// </summary>
     public class SboAppWrapper
