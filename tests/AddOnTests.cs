@@ -53,7 +53,8 @@ namespace Tests
 
             string strSecond = Path.Combine(Sample.LogFolder, "Addon_BTHF_02.txt");
             Assert.True(File.Exists(strSecond));
-            Assert.Contains("after the limit", LogText().Substring(LogText().IndexOf(new string('x', 1048576)) + 1048576));
+            string strLog = LogText();
+            Assert.Contains("after the limit", strLog.Substring(strLog.IndexOf(new string('x', 1048576)) + 1048576));
         }
 
         [Fact]
