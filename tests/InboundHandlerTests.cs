@@ -98,6 +98,18 @@ namespace Tests
         }
 
         [Fact]
+        public void EachWrittenStatementAddsItsProgressStep()
+        {
+            string strText = File.ReadAllText(Sample.Statement, Encoding.GetEncoding(1250));
+            strText += strText.Substring(strText.IndexOf(":20:2026/12/002")).Replace("2026/12/002", "2026/12/003");
+
+            Assert.Null(Import(strFormat, WriteFile(strText, Encoding.GetEncoding(1250))));
+
+            Assert.Equal(3, Statements().Count);
+            Assert.Equal(new[] { 78, 88, 98, 100 }, progress.GetRange(progress.Count - 4, 4));
+        }
+
+        [Fact]
         public void Utf16FileLosesItsFirstCharacter()
         {
             string strText = Encoding.GetEncoding(1250).GetString(File.ReadAllBytes(Sample.Statement));

@@ -488,8 +488,8 @@ namespace PELogic
 			// set flag to know whether any bank statements are created or not
 			bBSAdded2DI = true;
 
-			// iProgress is not advanced here, so each call reports the stage start plus one step.
-			OnProgress(iProgress + iPerStep);
+			iProgress += iPerStep;
+			OnProgress(iProgress);
 		}
 
 		private void BankStatementsServiceWrapper_Error(Exception e)

@@ -218,9 +218,7 @@ namespace VALBETRO.Addon.Infra
             {
                 if (resMngr == null)
                 {
-                    // The resource base name used here differs from the one in SetCulture, so
-                    // lookups made before SetCulture read a different resource set.
-                    resMngr = new System.Resources.ResourceManager("Resource.Resources", System.Reflection.Assembly.GetExecutingAssembly());
+                    resMngr = new System.Resources.ResourceManager("VALBETRO.Addon.Resource.Resources", System.Reflection.Assembly.GetExecutingAssembly());
                 }
                 // With culture still null, the lookup uses the thread's current UI culture; a
                 // missing key returns null, while an exception is logged and gives an empty
