@@ -52,9 +52,9 @@ namespace PELogic
 	{
 		public InvalidRegexException(string strRegex, string strTagName, string strAlias, string strFormatName) : base(strFormatName)
 		{
-			status.Message = string.Format("Invalid regular expression syntax: {0} in node {2} (Node ID: {1})", strRegex, strTagName,strAlias);
+			status.Message = string.Format("Invalid regular expression syntax: {0} in node {2} (Node ID: {1})", strRegex.Replace("{", "{{").Replace("}", "}}"), strTagName,strAlias);
 			// Strings are formatted right away, while {0} is kept for the format name argument
-			// added by the base constructor.
+			// added by the base constructor; the braces of the regex are doubled so they stay text.
 			status.Message += "  in file format {0}";
 		}
 	}
@@ -84,7 +84,8 @@ namespace PELogic
 			// built from the inner exception.
 			status = new ErrorStatus(e);
 			status.Code = "003";
-			status.Message = "Operation failed. Details: " + e.ToString();
+			// Braces of the exception text are doubled, as the message is a format string.
+			status.Message = "Operation failed. Details: " + e.ToString().Replace("{", "{{").Replace("}", "}}");
 		}
 	}
 
@@ -94,9 +95,9 @@ namespace PELogic
 		{
 			status = new ErrorStatus(e);
 			status.Code = "005";
-			// The message ends with the full exception text, which may contain braces that clash
-			// with the {0} placeholder.
-			status.Message = "Bank statement #{0} can not be created. Details: " + e.ToString();
+			// The message ends with the full exception text, its braces doubled so they do not
+			// clash with the {0} placeholder.
+			status.Message = "Bank statement #{0} can not be created. Details: " + e.ToString().Replace("{", "{{").Replace("}", "}}");
 			status.Arguments.Add(strStatementNo);
 		}
 	}
