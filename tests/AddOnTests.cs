@@ -37,6 +37,37 @@ namespace Tests
             return strText;
         }
 
+        /// <summary>
+        /// Types the path of a copy of the file into the file dialog once it is shown. The copy's
+        /// path has no capitals, as xdotool's shifted keys sometimes reach the dialog without Shift.
+        /// </summary>
+        private static void PickInTheFileDialog(string strFile)
+        {
+            string strCopy = Path.Combine(Sample.Profile, "picked.txt");
+            File.Copy(strFile, strCopy, true);
+            Process oTyping = Process.Start("sh", "-c \"xdotool search --sync --onlyvisible --name '^Open$' && xdotool type --delay 20 '" + strCopy + "' && xdotool key Return\"");
+            Assert.True(oTyping.WaitForExit(60000));
+        }
+
+        /// <summary>The progress form once its OK button is enabled, waiting up to a minute.</summary>
+        private Form CompletedProgressForm()
+        {
+            Form oProgressForm = null;
+            Assert.True(Sample.WaitFor(delegate()
+            {
+                try
+                {
+                    oProgressForm = oApplication.Forms.GetForm("BSPImporting", 1);
+                    return oProgressForm.Items.Item("1").Enabled;
+                }
+                catch (ArgumentException)
+                {
+                    return false;
+                }
+            }, 60));
+            return oProgressForm;
+        }
+
         [Fact]
         public void MainWithoutConnectionStringLogsAndReturns()
         {
@@ -133,22 +164,9 @@ namespace Tests
             };
 
             oForm.Items.Item("U_1001").Click(BoCellClickType.ct_Regular);
-            Process oTyping = Process.Start("sh", "-c \"xdotool search --sync --onlyvisible --name '^Open$' && xdotool type --delay 20 '" + Sample.Statement + "' && xdotool key Return\"");
-            Assert.True(oTyping.WaitForExit(60000));
+            PickInTheFileDialog(Sample.Statement);
 
-            Form oProgressForm = null;
-            Assert.True(Sample.WaitFor(delegate()
-            {
-                try
-                {
-                    oProgressForm = oApplication.Forms.GetForm("BSPImporting", 1);
-                    return oProgressForm.Items.Item("1").Enabled;
-                }
-                catch (ArgumentException)
-                {
-                    return false;
-                }
-            }, 60));
+            Form oProgressForm = CompletedProgressForm();
             Assert.False(bClosedBeforeComplete);
             Assert.False(bOtherFormEvent);
             Assert.Equal("Operation completed successfully", oApplication.StatusBar.Text);
@@ -163,6 +181,61 @@ namespace Tests
             oProgressForm.Items.Item("1").Click(BoCellClickType.ct_Regular);
             Assert.True(oProgressForm.Close());
             Assert.Contains(oForm.UniqueID + " 360000032 et_ITEM_PRESSED False", events);
+        }
+
+        /// <summary>
+        /// A file without a statement, while the status bar fails: the OK button is still enabled,
+        /// and only the failure's messages are red.
+        /// </summary>
+        [Fact]
+        public void FailedImportEnablesOkAndShowsOnlyErrorsInRed()
+        {
+            Form oForm = Client.Client.OpenBankStatementForm(oApplication, "PL", Sample.BankCode, Sample.Account);
+            string strFile = Path.Combine(Sample.Profile, "nostatement.txt");
+            File.WriteAllText(strFile, "no statement\r\n");
+            TextWriter oOut = Console.Out;
+            Console.SetOut(new FailingErrorTextWriter(oOut));
+            Form oProgressForm;
+            try
+            {
+                oForm.Items.Item("U_1001").Click(BoCellClickType.ct_Regular);
+                PickInTheFileDialog(strFile);
+                oProgressForm = CompletedProgressForm();
+            }
+            finally
+            {
+                Console.SetOut(oOut);
+            }
+
+            Matrix oMatrix = (Matrix)oProgressForm.Items.Item("MTX01").Specific;
+            List<bool> red = new List<bool>();
+            for (int i = 1; i <= oMatrix.RowCount; i++)
+            {
+                red.Add(((EditText)oMatrix.Columns.Item(1).Cells.Item(i).Specific).ForeColor == System.Drawing.Color.Red.ToArgb());
+            }
+            Assert.Equal(new[] { false, false, false, false, true, true }, red);
+            oProgressForm.Items.Item("1").Click(BoCellClickType.ct_Regular);
+            Assert.True(oProgressForm.Close());
+        }
+
+        /// <summary>Fails the status bar's error texts, which the client stand-in writes out.</summary>
+        private class FailingErrorTextWriter : StringWriter
+        {
+            private TextWriter oInner;
+
+            public FailingErrorTextWriter(TextWriter inner)
+            {
+                oInner = inner;
+            }
+
+            public override void WriteLine(string value)
+            {
+                if (value.StartsWith("[StatusBar smt_Error]"))
+                {
+                    throw new IOException("The status bar failed");
+                }
+                oInner.WriteLine(value);
+            }
         }
 
         [Fact]

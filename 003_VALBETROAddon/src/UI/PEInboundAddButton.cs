@@ -496,7 +496,7 @@ namespace VALBETRO.Addon.UI
         {
             try
             {
-                string strTimestamp = string.Format("[{0:hh:mm:ss}] ", DateTime.Now);
+                string strTimestamp = string.Format("[{0:HH:mm:ss}] ", DateTime.Now);
                 string strMessage = string.Empty;
 
                 if (args is ErrorStatus)
@@ -523,9 +523,9 @@ namespace VALBETRO.Addon.UI
                     }
                 }
 
-                ProgressForm.AddMessage(strTimestamp + strMessage, false);
+                ProgressForm.AddMessage(strTimestamp + strMessage, args is ErrorStatus);
 
-                Logger.GetLogger().Info(args.ToString());
+                Logger.GetLogger().Info("{0}", args.ToString());
             }
             catch (Exception ex)
             {
@@ -563,13 +563,14 @@ namespace VALBETRO.Addon.UI
             // error in Polish statement importing
             try
             {
+                // First, so a status bar error does not leave the OK button disabled.
+                ProgressForm.Complete();
+
                 string strText = string.Empty;
                 strText = DotNetResourceManager.GetString("PE_TXT_I_ERROR003_110");
                 SBO_Application.StatusBar.SetText(strText, BoMessageTime.bmt_Medium, BoStatusBarMessageType.smt_Error);
 
-                ProgressForm.Complete();
-
-                Logger.GetLogger().Error(args.ToString());
+                Logger.GetLogger().Error("{0}", args.ToString());
             }
             catch (Exception ex)
             {

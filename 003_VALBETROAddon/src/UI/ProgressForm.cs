@@ -107,7 +107,10 @@ namespace VALBETRO.Addon.UI
 
                 oEditColm2 = oMatrix.Columns.Item(1).Cells.Item(oMatrix.RowCount).Specific as EditText;
 
-                oEditColm2.ForeColor = System.Drawing.Color.Red.ToArgb();
+                if (bErr)
+                {
+                    oEditColm2.ForeColor = System.Drawing.Color.Red.ToArgb();
+                }
 
                 // set the content of UI via data source
                 oUsrDSCol1.Value = oMatrix.RowCount.ToString();
