@@ -339,8 +339,8 @@ namespace VALBETRO.Addon.UI
                 oImporter.Error += new PELogic.InboundHandler.StatusUpdateHandler(handler_Error);
                 oImporter.Progress += new PELogic.ProgressChangeHandler(handler_Progress);
 
-                // The handlers may be called after this method returns, so the finally below
-                // clears bInProcess while the import can still be running.
+                // Start runs the whole import and calls its handlers on this thread, so the
+                // finally below clears bInProcess once the import has ended.
                 oImporter.Start();
             }
             catch (Exception ex)
