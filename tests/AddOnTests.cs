@@ -219,13 +219,23 @@ namespace Tests
         }
 
         /// <summary>Fails the status bar's error texts, which the client stand-in writes out.</summary>
-        private class FailingErrorTextWriter : StringWriter
+        private class FailingErrorTextWriter : TextWriter
         {
             private TextWriter oInner;
 
             public FailingErrorTextWriter(TextWriter inner)
             {
                 oInner = inner;
+            }
+
+            public override System.Text.Encoding Encoding
+            {
+                get { return oInner.Encoding; }
+            }
+
+            public override void Write(char value)
+            {
+                oInner.Write(value);
             }
 
             public override void WriteLine(string value)
