@@ -26,7 +26,7 @@ namespace PELogic
 		private string strBankFile;
 		private XmlDocument xmlCRule, xmlMRule;
 		private InboundHandlerContext context;
-		private int iLastProgess = -1;
+		private int iLastProgress = -1;
 		private int iProgress;
 		private int[] progressArray;
 		private int iStep;
@@ -451,9 +451,9 @@ namespace PELogic
 				iBankStatements = xmlTemp.DocumentElement.SelectNodes("BankStatement").Count;
 				// Splits the write stage weight evenly per statement; with 32 and 5 statements
 				// each adds 6. The earlier check guarantees the divisor is not zero.
-				int iProgrssStep = progressArray[iStep] / iBankStatements;					
+				int iProgressStep = progressArray[iStep] / iBankStatements;					
 				
-				DI.BankStatementsServiceWrapper DIW = new DI.BankStatementsServiceWrapper(iProgrssStep, SBOCompany);
+				DI.BankStatementsServiceWrapper DIW = new DI.BankStatementsServiceWrapper(iProgressStep, SBOCompany);
 				DIW.BankStatementAdded += new DI.BankStatementsServiceWrapper.BankStatementAddedHandler(this.BankStatementsServiceWrapper_BankStatementAdded);
 				DIW.Error += new ErrorHandler(this.BankStatementsServiceWrapper_Error);
 				DIW.AddBankStatements(xmlTemp);
@@ -553,10 +553,10 @@ namespace PELogic
 			{
 				// Reports only increasing values up to 100, so late or repeated updates are
 				// dropped.
-				if (iPercentage <= 100 && iLastProgess < iPercentage)
+				if (iPercentage <= 100 && iLastProgress < iPercentage)
 				{
 					Progress(iPercentage);
-					iLastProgess = iPercentage;
+					iLastProgress = iPercentage;
 				}
 			}
 		}

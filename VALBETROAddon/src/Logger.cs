@@ -323,25 +323,25 @@ namespace VALBETRO.Addon
 
                 // This is the neighbour before index, wrapping round. With mFileCount 3, index 1
                 // gives 0, which is then replaced by 3, so file 3 counts as the one before file 1.
-                int reviousDataFileIndex = (index - 1) % mFileCount;
-                reviousDataFileIndex = reviousDataFileIndex > 0 ? reviousDataFileIndex : mFileCount;
+                int previousDataFileIndex = (index - 1) % mFileCount;
+                previousDataFileIndex = previousDataFileIndex > 0 ? previousDataFileIndex : mFileCount;
 
                 //如果文件计数只有一个文件，那么直接就使用这个文件，不需要其它操作
-                if (reviousDataFileIndex == index)
+                if (previousDataFileIndex == index)
                 {
                     mCurrentFile = index;
                     break;
                 }
 
                 dataFileInfo = new FileInfo(mLogFileFullName);
-                FileInfo perviousDataFileInfo = new FileInfo(dataFileInfo.DirectoryName + "\\" + "Addon" + "_" + mExtID + "_" + reviousDataFileIndex.ToString().PadLeft((int)(Math.Ceiling(Math.Log10(mFileCount) + 1)), '0') + ".txt");
+                FileInfo previousDataFileInfo = new FileInfo(dataFileInfo.DirectoryName + "\\" + "Addon" + "_" + mExtID + "_" + previousDataFileIndex.ToString().PadLeft((int)(Math.Ceiling(Math.Log10(mFileCount) + 1)), '0') + ".txt");
 
-                if (perviousDataFileInfo != null && perviousDataFileInfo.Exists && perviousDataFileInfo.Length >= mFileSize)
+                if (previousDataFileInfo != null && previousDataFileInfo.Exists && previousDataFileInfo.Length >= mFileSize)
                 {
                     // If the full previous file was written at the same time as this one or later,
                     // then this one is the oldest and is reused. Write opens it without append,
                     // because isOverSize is true, so its old contents are replaced.
-                    if (dataFileInfo.LastWriteTime.CompareTo(perviousDataFileInfo.LastWriteTime) <= 0)
+                    if (dataFileInfo.LastWriteTime.CompareTo(previousDataFileInfo.LastWriteTime) <= 0)
                     {
                         // 前一个文件已超过大小限制，且当前文件的最后修改时间不晚于前一个文件
                         mCurrentFile = index;

@@ -264,10 +264,10 @@ namespace VALBETRO.Addon.UI
             {
                 InboundHandlerContext context = new InboundHandlerContext();
 
-                bool bDeftImport = false;
+                bool bDefImport = false;
                 // Form lookup errors are logged inside CheckFormatExist, leaving FormatName as it
                 // was; the check below then reports the missing format.
-                CheckFormatExist(ref context, strUID, ref bDeftImport); // get country, bank and account code
+                CheckFormatExist(ref context, strUID, ref bDefImport); // get country, bank and account code
 
                 if (context.FormatName == string.Empty)
                 {
@@ -284,7 +284,7 @@ namespace VALBETRO.Addon.UI
                 }
 
                 string strFilePath = string.Empty;
-                strFilePath = OpenFileDiaglog();
+                strFilePath = OpenFileDialog();
 
                 if (strFilePath == string.Empty)
                 {
@@ -403,15 +403,15 @@ namespace VALBETRO.Addon.UI
         /// Check if PE Inbound file format is defined using defined bank and account
         /// </summary>
         /// <param name="context"></param>
-        private static void CheckFormatExist(ref InboundHandlerContext context, string strFormUID, ref bool bDeftImport)
+        private static void CheckFormatExist(ref InboundHandlerContext context, string strFormUID, ref bool bDefImport)
         {
             try
             {
                 // retrieve the bank and account info from GUI
                 GetContextFromGUI(strFormUID, ref context);
-                // Fills the format fields of the context from the bank and account; bDeftImport
+                // Fills the format fields of the context from the bank and account; bDefImport
                 // comes back unused here.
-                VALBETRO.Addon.DI.InboundContextHelper.GetBankContext(context, out bDeftImport);
+                VALBETRO.Addon.DI.InboundContextHelper.GetBankContext(context, out bDefImport);
             }
             catch (Exception ex)
             {
@@ -425,7 +425,7 @@ namespace VALBETRO.Addon.UI
         /// <returns>Full path of the file
         /// Empty string if nothing hpappens
         /// </returns>
-        private static string OpenFileDiaglog()
+        private static string OpenFileDialog()
         {
             string strFilePath = string.Empty;
 
@@ -442,7 +442,7 @@ namespace VALBETRO.Addon.UI
             }
             catch (Exception ex)
             {
-                Logger.GetLogger().Error("PEInboundAddButton.OpenFileDiaglog() meets error. Details: {0}", ex.ToString());
+                Logger.GetLogger().Error("PEInboundAddButton.OpenFileDialog() meets error. Details: {0}", ex.ToString());
             }
             // Empty string on cancel or on any dialog error, which the caller treats as no file
             // chosen.
