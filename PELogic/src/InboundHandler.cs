@@ -232,7 +232,7 @@ namespace PELogic
 		{
 			// Scales the parser's 0-100 percentage into the parse stage's weight; with a weight of
 			// 50, 40% adds 20 to the current progress.
-			OnProgress(iProgress + System.Convert.ToInt32((iPercentage*progressArray[iStep])/100));
+			OnProgress(iProgress + (iPercentage*progressArray[iStep])/100);
 		}
 
 		private void XSLTMap()
@@ -361,9 +361,8 @@ namespace PELogic
 							status.Code = "110";
 							status.Message = "Bank account number {0} and account number {1} of imported bank statement file mismatch";
 							status.Arguments.Add(context.CompanyAccountNumber);
-							string strAccountNo = string.Empty;
 							XmlNode accountNoNode = node.SelectSingleNode("./BankStatementRows/BankStatementRow/AccountNumber");
-							strAccountNo = (accountNoNode == null ? string.Empty : accountNoNode.InnerText);
+							string strAccountNo = (accountNoNode == null ? string.Empty : accountNoNode.InnerText);
 							status.Arguments.Add(strAccountNo);
 							OnStatusUpdate(status);
 
@@ -433,7 +432,6 @@ namespace PELogic
 			{
 				Status status = new Status();
 				System.Collections.IEnumerator ie = xmlTemp.DocumentElement.SelectNodes("BankStatement").GetEnumerator();
-				status = new Status();
 				
 				//check if any bank statement has survived
 				status.Code = "111";
@@ -447,8 +445,7 @@ namespace PELogic
 				}
 				
 				ie.Reset();
-				int iBankStatements = 0;
-				iBankStatements = xmlTemp.DocumentElement.SelectNodes("BankStatement").Count;
+				int iBankStatements = xmlTemp.DocumentElement.SelectNodes("BankStatement").Count;
 				// Splits the write stage weight evenly per statement; with 32 and 5 statements
 				// each adds 6. The earlier check guarantees the divisor is not zero.
 				int iProgressStep = progressArray[iStep] / iBankStatements;					

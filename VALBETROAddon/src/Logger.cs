@@ -176,7 +176,6 @@ namespace VALBETRO.Addon
             try
             {
                 DateTime dtNow = DateTime.Now;
-                string strMsg = message;
                 string[] strTitles = new string[] {
 					dtNow.ToShortDateString(),
 					" ",
@@ -186,7 +185,7 @@ namespace VALBETRO.Addon
 					"\t"};
                 // Trace.WriteLine(message, category) writes the category before the message. That
                 // category is the date, the time with milliseconds, and the level name.
-                Trace.WriteLine(strMsg, string.Concat(strTitles));
+                Trace.WriteLine(message, string.Concat(strTitles));
             }
             catch (System.Exception)
             {

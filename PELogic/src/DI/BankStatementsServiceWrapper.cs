@@ -47,7 +47,7 @@ namespace PELogic.DI
 				XmlNodeList bsNodes = xmlBSs.DocumentElement.SelectNodes("BankStatement");
 				System.Collections.IEnumerator ie = bsNodes.GetEnumerator();
 
-				oCompanySrv = (CompanyService)(SBOCompany.GetCompanyService());
+				oCompanySrv = SBOCompany.GetCompanyService();
 				oBSSrv = oCompanySrv.GetBusinessService(ServiceTypes.BankStatementsService) as BankStatementsService;
 
 				// All statements share this transaction, so one failure rolls back every statement

@@ -161,9 +161,8 @@ namespace VALBETRO.Addon.DI
                 string strSQL = null;
                 const string queryHanaDBTemplate = "SELECT * FROM OBNH, DSC1 WHERE DSC1.\"Country\"='{0}' AND DSC1.\"BankCode\"='{1}' AND DSC1.\"Account\"='{2}' AND DSC1.\"AbsEntry\" = OBNH.\"ActKey\" AND OBNH.\"FileCRC\" = '{3}'";
                 const string queryMSSQLDBTemplate = "SELECT * FROM OBNH, DSC1 WHERE DSC1.Country='{0}' AND DSC1.BankCode='{1}' AND DSC1.Account='{2}' AND DSC1.AbsEntry = OBNH.ActKey AND OBNH.FileCRC = '{3}'";
-                BoDataServerTypes serverType = company.DbServerType;
 
-                switch (serverType)
+                switch (company.DbServerType)
                 {
                     case BoDataServerTypes.dst_MAXDB:
                         strSQL = queryHanaDBTemplate;

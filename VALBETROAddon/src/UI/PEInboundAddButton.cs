@@ -283,8 +283,7 @@ namespace VALBETRO.Addon.UI
                     return;
                 }
 
-                string strFilePath = string.Empty;
-                strFilePath = OpenFileDialog();
+                string strFilePath = OpenFileDialog();
 
                 if (strFilePath == string.Empty)
                 {
@@ -537,8 +536,7 @@ namespace VALBETRO.Addon.UI
         {
             try
             {
-                string strText = string.Empty;
-                strText = DotNetResourceManager.GetString("PE_TXT_I_STATUS116_110");
+                string strText = DotNetResourceManager.GetString("PE_TXT_I_STATUS116_110");
                 SBO_Application.StatusBar.SetText(strText, BoMessageTime.bmt_Medium, BoStatusBarMessageType.smt_Success);
             }
             catch (Exception ex)
@@ -566,8 +564,7 @@ namespace VALBETRO.Addon.UI
                 // First, so a status bar error does not leave the OK button disabled.
                 ProgressForm.Complete();
 
-                string strText = string.Empty;
-                strText = DotNetResourceManager.GetString("PE_TXT_I_ERROR003_110");
+                string strText = DotNetResourceManager.GetString("PE_TXT_I_ERROR003_110");
                 SBO_Application.StatusBar.SetText(strText, BoMessageTime.bmt_Medium, BoStatusBarMessageType.smt_Error);
 
                 Logger.GetLogger().Error("{0}", args.ToString());
@@ -621,8 +618,8 @@ namespace VALBETRO.Addon.UI
                             oProgressBar = null;
                             System.GC.Collect();
                             oProgressBar = SBO_Application.StatusBar.CreateProgressBar(DotNetResourceManager.GetString("PE_TXT_I_PROGRESSFORM_35"), 100, false);
-                            Logger.GetLogger().Error("Recreate a progress bar successfully. Progress bar current value: {0}, maximum : {1}", i, (oProgressBar as SAPbouiCOM.ProgressBar).Maximum);
-                            (oProgressBar as SAPbouiCOM.ProgressBar).Value = i;
+                            Logger.GetLogger().Error("Recreate a progress bar successfully. Progress bar current value: {0}, maximum : {1}", i, oProgressBar.Maximum);
+                            oProgressBar.Value = i;
                         }
                     }
                 }
@@ -631,8 +628,7 @@ namespace VALBETRO.Addon.UI
             {
                 oProgressBar = null;
                 System.GC.Collect();
-                Logger logger = Logger.GetLogger();
-                logger.Error("PEInboundAddButton.SetProgress() meets error, can't get a progress bar. Details: {0}", ex.ToString());
+                Logger.GetLogger().Error("PEInboundAddButton.SetProgress() meets error, can't get a progress bar. Details: {0}", ex.ToString());
             }
         }
         #endregion //Method for ImportStatement()
