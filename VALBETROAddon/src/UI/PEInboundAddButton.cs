@@ -116,7 +116,7 @@ namespace VALBETRO.Addon.UI
                     else if (pVal.EventType == BoEventTypes.et_FORM_CLOSE)
                     {
                         oChildForm = SBO_Application.Forms.Item(pVal.FormUID);
-                        oOkButtonItem = oChildForm.Items.Item("1");
+                        oOkButtonItem = oChildForm.Items.Item(ProgressForm.strOkButtonUID);
                         // The progress form can only be closed once its OK button is enabled, that
                         // is after the import completed or failed.
                         BubbleEvent = oOkButtonItem.Enabled;
@@ -126,10 +126,10 @@ namespace VALBETRO.Addon.UI
                         // Unload clears the UID so other forms stop being blocked.
                         strChildFormUID = string.Empty;
                     }
-                    else if (pVal.EventType == BoEventTypes.et_CLICK && pVal.ItemUID == "1")
+                    else if (pVal.EventType == BoEventTypes.et_CLICK && pVal.ItemUID == ProgressForm.strOkButtonUID)
                     {
                         oChildForm = SBO_Application.Forms.Item(pVal.FormUID);
-                        oOkButtonItem = oChildForm.Items.Item("1");
+                        oOkButtonItem = oChildForm.Items.Item(ProgressForm.strOkButtonUID);
                         if (oOkButtonItem.Enabled)
                         {
                             // Clicking an enabled OK ends the import state so the button can start
@@ -196,7 +196,7 @@ namespace VALBETRO.Addon.UI
                 // import started from, so the imported statement shows.
                 if (!pVal.BeforeAction && pVal.FormTypeEx == ProgressForm.strProgressFormType)
                 {
-                    if (pVal.ItemUID == "1" && pVal.EventType == BoEventTypes.et_CLICK)
+                    if (pVal.ItemUID == ProgressForm.strOkButtonUID && pVal.EventType == BoEventTypes.et_CLICK)
                     {
                         bInProcess = false;
                     }

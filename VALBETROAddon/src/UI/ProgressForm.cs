@@ -75,7 +75,7 @@ namespace VALBETRO.Addon.UI
             oColumn.Width = 460;
             oColumn.Editable = false;
 
-            oItem = oForm.Items.Add("1", BoFormItemTypes.it_BUTTON);
+            oItem = oForm.Items.Add(strOkButtonUID, BoFormItemTypes.it_BUTTON);
             oItem.Left = 6;
             oItem.Width = 65;
             oItem.Top = 275;
