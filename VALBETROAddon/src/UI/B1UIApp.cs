@@ -172,6 +172,11 @@ namespace VALBETRO.Addon.Infra
 #region Resource
     public class DotNetResourceManager
     {
+        /// <summary>
+        /// Base name of the embedded resource strings, used by SetCulture and GetString alike.
+        /// </summary>
+        const string strResourceBaseName = "VALBETRO.Addon.Resource.Resources";
+
         static System.Resources.ResourceManager resMngr;
 
         static System.Globalization.CultureInfo culture;
@@ -199,7 +204,7 @@ namespace VALBETRO.Addon.Infra
                 // that thread alone.
                 culture = new System.Globalization.CultureInfo(strCultureName);
                 System.Threading.Thread.CurrentThread.CurrentUICulture = culture;
-                resMngr = new System.Resources.ResourceManager("VALBETRO.Addon.Resource.Resources", System.Reflection.Assembly.GetExecutingAssembly());
+                resMngr = new System.Resources.ResourceManager(strResourceBaseName, System.Reflection.Assembly.GetExecutingAssembly());
                 bRet = true;
             }
             catch (Exception e)
@@ -218,7 +223,7 @@ namespace VALBETRO.Addon.Infra
             {
                 if (resMngr == null)
                 {
-                    resMngr = new System.Resources.ResourceManager("VALBETRO.Addon.Resource.Resources", System.Reflection.Assembly.GetExecutingAssembly());
+                    resMngr = new System.Resources.ResourceManager(strResourceBaseName, System.Reflection.Assembly.GetExecutingAssembly());
                 }
                 // With culture still null, the lookup uses the thread's current UI culture; a
                 // missing key returns null, while an exception is logged and gives an empty
